@@ -283,7 +283,8 @@ public class Language
                             ((System.Web.UI.WebControls.GridView)ct).Columns[2].HeaderText = "Line Number";
                         }
                     }
-                    else if (ct is System.Web.UI.WebControls.WebParts.ToolZone)
+                    //Mono's System.Web has no ToolZone, so the type is looked up by its name
+                    else if (typeof(Page).Assembly.GetType("System.Web.UI.WebControls.WebParts.ToolZone") != null && typeof(Page).Assembly.GetType("System.Web.UI.WebControls.WebParts.ToolZone").IsInstanceOfType(ct))
                     {
                     }
                     else

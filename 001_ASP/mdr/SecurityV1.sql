@@ -1,0 +1,2 @@
+-- SecurityV1.mdb: the accounts and their rights (read by Security). No account ships: see the README.
+CREATE TABLE [SysAccount] ([Username] TEXT(50), [Password] TEXT(50), [QueryCallIn] TEXT(10), [QueryCallOut] TEXT(10), [S1] TEXT(255), [QueryExt] TEXT(255), [QueryDept] TEXT(255), [PickupRecordFile] TEXT(10), [QueryUsername] TEXT(255), [date1] TEXT(50), [t1] TEXT(50), [QueryTime] TEXT(100), [QueryTelNumber] TEXT(255), [UpdateRemark] TEXT(10), [WebAdmin] TEXT(10), [RecordInDays] INTEGER);
