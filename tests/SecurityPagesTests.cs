@@ -1,4 +1,5 @@
 using System;
+using System.Data.Odbc;
 using System.IO;
 using Xunit;
 
@@ -9,6 +10,40 @@ using Xunit;
 public class SecurityPagesTests
 {
     private const string LOGIN_FAILED = "Wrong user name or password, or the account is out of its use dates.";
+
+    ///<summary>
+    ///Description:add an account: its name, its password, then column, value pairs; returns its name.
+    ///</summary>
+    private static string AddAccount(string sPassword, params string[] fields)
+    {
+        string sUser = "u" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        using (OdbcConnection cn = new OdbcConnection("Driver={Microsoft Access Driver (*.mdb)};Dbq=" + Path.Combine(Site.Folder, "mdr/SecurityV1.mdb") + ";Uid=Admin;Pwd=;"))
+        {
+            cn.Open();
+            OdbcCommand cmd = new OdbcCommand("", cn);
+            string sColumns = "[Username], [Password]";
+            string sValues = "?, ?";
+            cmd.Parameters.AddWithValue("u", sUser);
+            cmd.Parameters.AddWithValue("p", sPassword);
+            for (int i = 0; i < fields.Length; i += 2)
+            {
+                sColumns += ", [" + fields[i] + "]";
+                sValues += ", ?";
+                cmd.Parameters.AddWithValue(fields[i], fields[i + 1]);
+            }
+            cmd.CommandText = "insert into [SysAccount] (" + sColumns + ") values (" + sValues + ")";
+            cmd.ExecuteNonQuery();
+        }
+        return sUser;
+    }
+
+    private static Browser LogIn(string sUser, string sPassword, string sLanguage = "ENG")
+    {
+        Browser browser = new Browser();
+        browser.Get("Login.aspx");
+        browser.Post("ddlLanguage", sLanguage, "txtUserName", sUser, "txtPassword", sPassword, "btnLogin", "Log in");
+        return browser;
+    }
 
     [Fact]
     public void LogInShowsTheRightsAsParsedAndRefusesOthers()
@@ -31,16 +66,16 @@ public class SecurityPagesTests
             "Channels: <br />Extensions: <br />Departments: <br />Call-in: Y<br />Call-out: Y<br />Pick up record files: N<br />Query users: <br />Use dates: none<br />Record dates: none<br />" };
         for (int i = 0; i < cases.Length; i++)
         {
-            string sUser = Site.AddAccount("secret", cases[i]);
-            Browser browser = Site.LogIn(sUser, "secret");
+            string sUser = AddAccount("secret", cases[i]);
+            Browser browser = LogIn(sUser, "secret");
             Assert.EndsWith("/Default.aspx", browser.Address);
             Assert.Contains(string.Format(expected[i], sUser), browser.Page);
         }
-        string sKnown = Site.AddAccount("secret");
-        string sOutOfDates = Site.AddAccount("secret", "date1", "2000-01-01", "t1", "2000-12-31");
+        string sKnown = AddAccount("secret");
+        string sOutOfDates = AddAccount("secret", "date1", "2000-01-01", "t1", "2000-12-31");
         foreach (string[] login in new string[][] { new string[] { sKnown, "wrong" }, new string[] { "nobody" + sKnown, "secret" }, new string[] { "", "secret" }, new string[] { sOutOfDates, "secret" } })
         {
-            Browser browser = Site.LogIn(login[0], login[1]);
+            Browser browser = LogIn(login[0], login[1]);
             Assert.EndsWith("/Login.aspx", browser.Address);
             Assert.Equal(LOGIN_FAILED, browser.Message);
         }
@@ -49,23 +84,23 @@ public class SecurityPagesTests
     [Fact]
     public void ChangePasswordTakesTheNewOneOnlyWithTheRightOldOne()
     {
-        string sUser = Site.AddAccount("old");
-        Browser browser = Site.LogIn(sUser, "old");
+        string sUser = AddAccount("old");
+        Browser browser = LogIn(sUser, "old");
         browser.Post("txtOldPassword", "wrong", "txtNewPassword", "new", "btnChangePassword", "Change password");
         Assert.Equal("The password is not changed: check the old and the new password.", browser.Message);
         browser.Post("txtOldPassword", "old", "txtNewPassword", "", "btnChangePassword", "Change password");
         Assert.Equal("The password is not changed: check the old and the new password.", browser.Message);
-        Assert.EndsWith("/Default.aspx", Site.LogIn(sUser, "old").Address);
+        Assert.EndsWith("/Default.aspx", LogIn(sUser, "old").Address);
         browser.Post("txtOldPassword", "old", "txtNewPassword", "new", "btnChangePassword", "Change password");
         Assert.Equal("The password is changed.", browser.Message);
-        Assert.EndsWith("/Default.aspx", Site.LogIn(sUser, "new").Address);
-        Assert.Equal(LOGIN_FAILED, Site.LogIn(sUser, "old").Message);
+        Assert.EndsWith("/Default.aspx", LogIn(sUser, "new").Address);
+        Assert.Equal(LOGIN_FAILED, LogIn(sUser, "old").Message);
     }
 
     [Fact]
     public void LogOutClearsTheSessionsTemporaryFiles()
     {
-        Browser browser = Site.LogIn(Site.AddAccount("secret"), "secret");
+        Browser browser = LogIn(AddAccount("secret"), "secret");
         string sMine = Path.Combine(Site.Folder, "tmpplay", browser.SessionId + "_1.edl");
         string sMineToo = Path.Combine(Site.Folder, "tmpdownload", browser.SessionId + ".wav");
         string sOther = Path.Combine(Site.Folder, "tmpplay", "ANOTHERSESSION_1.edl");

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.Odbc;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -41,40 +40,6 @@ public static class Site
             }
         }
         return "http://127.0.0.1:18080/" + sPage;
-    }
-
-    ///<summary>
-    ///Description:add an account: its name, its password, then column, value pairs; returns its name.
-    ///</summary>
-    public static string AddAccount(string sPassword, params string[] fields)
-    {
-        string sUser = "u" + Guid.NewGuid().ToString("N").Substring(0, 10);
-        using (OdbcConnection cn = new OdbcConnection("Driver={Microsoft Access Driver (*.mdb)};Dbq=" + Path.Combine(Site.Folder, "mdr/SecurityV1.mdb") + ";Uid=Admin;Pwd=;"))
-        {
-            cn.Open();
-            OdbcCommand cmd = new OdbcCommand("", cn);
-            string sColumns = "[Username], [Password]";
-            string sValues = "?, ?";
-            cmd.Parameters.AddWithValue("u", sUser);
-            cmd.Parameters.AddWithValue("p", sPassword);
-            for (int i = 0; i < fields.Length; i += 2)
-            {
-                sColumns += ", [" + fields[i] + "]";
-                sValues += ", ?";
-                cmd.Parameters.AddWithValue(fields[i], fields[i + 1]);
-            }
-            cmd.CommandText = "insert into [SysAccount] (" + sColumns + ") values (" + sValues + ")";
-            cmd.ExecuteNonQuery();
-        }
-        return sUser;
-    }
-
-    public static Browser LogIn(string sUser, string sPassword, string sLanguage = "ENG")
-    {
-        Browser browser = new Browser();
-        browser.Get("Login.aspx");
-        browser.Post("ddlLanguage", sLanguage, "txtUserName", sUser, "txtPassword", sPassword, "btnLogin", "Log in");
-        return browser;
     }
 }
 
