@@ -135,6 +135,18 @@ public class SecurityPagesTests
         browser = new Browser("en-US");
         browser.Get("Login.aspx");
         Assert.Contains(">User name<", browser.Page);
+        string sProbe = Path.Combine(Site.Folder, "grid-probe.aspx");
+        File.WriteAllText(sProbe, "<%@ Page Language=\"C#\" %><script runat=\"server\">void Page_Load(object o, EventArgs e) { grid.DataSource = new string[0]; grid.DataBind(); "
+            + "Language.SetInterfaceLanguage(this); }</script><form runat=\"server\"><asp:GridView ID=\"grid\" runat=\"server\" AutoGenerateColumns=\"false\" "
+            + "EmptyDataText=\"no rows\"><Columns><asp:BoundField HeaderText=\"Lbl_UserName\" /></Columns></asp:GridView></form>");
+        try
+        {
+            Assert.Contains(">no rows<", new Browser().Get("grid-probe.aspx"));
+        }
+        finally
+        {
+            File.Delete(sProbe);
+        }
     }
 
     [Fact]

@@ -273,13 +273,19 @@ public class Language
                             string s = Language.TransferString(((System.Web.UI.WebControls.GridView)ct).Columns[j].HeaderText);
                             if (s != "")
                             {
-                                ((System.Web.UI.WebControls.GridView)ct).HeaderRow.Cells[j].Text = s;
+                                if (((System.Web.UI.WebControls.GridView)ct).HeaderRow != null)//no header row when bound to no rows
+                                {
+                                    ((System.Web.UI.WebControls.GridView)ct).HeaderRow.Cells[j].Text = s;
+                                }
                                 ((System.Web.UI.WebControls.GridView)ct).Columns[j].HeaderText = s;
                             }
                         }
                         if (MyVersion.VERSION.ToUpper().Equals("1.00A49S1"))
                         {
-                            ((System.Web.UI.WebControls.GridView)ct).HeaderRow.Cells[2].Text = "Line Number";
+                            if (((System.Web.UI.WebControls.GridView)ct).HeaderRow != null)
+                            {
+                                ((System.Web.UI.WebControls.GridView)ct).HeaderRow.Cells[2].Text = "Line Number";
+                            }
                             ((System.Web.UI.WebControls.GridView)ct).Columns[2].HeaderText = "Line Number";
                         }
                     }
@@ -428,7 +434,7 @@ public class Language
     private static Hashtable GetUserLanguageMap()
     {
         Hashtable htLanguage = new Hashtable();
-        string sPath = Language.sLanguagePath = MyServer.GetPath("~/") + "USER.lan";
+        string sPath = MyServer.GetPath("~/") + "USER.lan";
         if (File.Exists(sPath))
         {
             try

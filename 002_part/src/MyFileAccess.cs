@@ -41,7 +41,7 @@ public class MyFileAccess
         string FilePath = sTextFilePath.Trim();
         try
         {
-            using (StreamWriter w = new StreamWriter(sTextFilePath))
+            using (StreamWriter w = new StreamWriter(FilePath))
             {
                 w.Write(sContent);
                 w.Flush();
@@ -272,13 +272,13 @@ public class MyFileAccess
         {
             if (File.Exists(FilePath))
             {
-                string s = "";
+                string s = null;
                 using (StreamReader sr = new StreamReader(FilePath))
                 {
                     string Str;
                     while ((Str = sr.ReadLine()) != null)
                     {
-                        if (s != "")
+                        if (s != null)
                         {
                             s = s + "\r\n" + Str;
                         }
@@ -287,7 +287,7 @@ public class MyFileAccess
                             s = Str;
                         }
                     }
-                    return s;
+                    return s == null ? "" : s;
                 }
             }
             else
