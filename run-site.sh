@@ -4,7 +4,7 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 port=${PORT:-8080}
-site=$PWD/001_ASP
+site=$PWD/ASP
 dotnet build Site.csproj -nologo -v q
 bash stubs/build.sh
 mkdir -p "$site/tmpplay" "$site/tmpdownload"

@@ -12,8 +12,8 @@ gcc -shared -fPIC -O2 -o "$out/libaccessodbc.so" stubs/AccessOdbc.c -I/usr/inclu
 printf '; Stand-in for the Microsoft Access ODBC driver (stubs/AccessOdbc.c), found through ODBCSYSINI.\n[Microsoft Access Driver (*.mdb)]\nDriver=%s\n' \
     "$PWD/$out/libaccessodbc.so" > "$out/odbcinst.ini"
 # Here each Access file is a SQLite file of the same name, made from the SQL beside it when it is missing.
-for pair in 001_ASP/Language.sql:001_ASP/Language.lan 001_ASP/USER.sql:001_ASP/USER.lan \
-            001_ASP/mdr/SecurityV1.sql:001_ASP/mdr/SecurityV1.mdb; do
+for pair in ASP/Language.sql:ASP/Language.lan ASP/USER.sql:ASP/USER.lan \
+            ASP/mdr/SecurityV1.sql:ASP/mdr/SecurityV1.mdb; do
     [ -f "${pair#*:}" ] || sqlite3 "${pair#*:}" < "${pair%%:*}"
 done
 mcs -nologo -out:"$out/TdsServer.exe" -r:System.Data -r:Mono.Data.Sqlite stubs/TdsServer.cs

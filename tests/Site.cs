@@ -14,7 +14,7 @@ using System.Threading;
 public static class Site
 {
     public static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."));
-    public static readonly string Folder = Path.Combine(Root, "001_ASP");
+    public static readonly string Folder = Path.Combine(Root, "ASP");
     private static Process process;
 
     public static string Url(string sPage)
