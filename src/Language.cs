@@ -9,7 +9,7 @@ using System.Web.UI.WebControls;
 
 ///<summary>
 ///Description:Language
-///Created001Date:2007/8/9
+///CreatedDate:2007/8/9
 ///</summary>
 public class Language
 {
@@ -59,7 +59,7 @@ public class Language
         }
         else
         {
-            return new Hashtable(); ;
+            return new Hashtable();
         }
     }
 
@@ -83,7 +83,7 @@ public class Language
         }
         else
         {
-            return new Hashtable(); ;
+            return new Hashtable();
         }
     }
 
@@ -157,7 +157,7 @@ public class Language
 
     private static string DecideInterfaceLanguage()
     {
-        string strIntLanguage = MyUtil.NoNullString(HttpContext.Current.Session["language"]).ToString();
+        string strIntLanguage = MyUtil.NoNullString(HttpContext.Current.Session["language"]);
         if (strIntLanguage.Trim().ToUpper() != "AUTO")
         {
             return strIntLanguage;

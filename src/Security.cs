@@ -75,8 +75,7 @@ public class Security
         {
             Security.sSecurityPath = MyServer.GetPath(PATH_SECURITY);
         }
-        bool b = File.Exists(sSecurityPath); ;
-        return b;
+        return File.Exists(sSecurityPath);
     }
 
     ///<summary>
