@@ -6,12 +6,12 @@ using System.Web;
 ///Description:UserUtil, the user's temporary files in tmpplay/ and tmpdownload/ under the site folder.
 ///A session's files are those whose names begin with its SessionID. When a request's session is at hand
 ///(log out), its files are deleted. Without one (Session_End, which runs with no HttpContext), the files
-///last written longer ago than the session timeout (Session_Start sets 5 minutes) are deleted: they are
+///last written longer ago than the session timeout (SESSION_TIMEOUT_MINUTES, which Session_Start sets) are deleted: they are
 ///what an ended session leaves.
 ///</summary>
 public class UserUtil
 {
-    private const int SESSION_TIMEOUT_MINUTES = 5;
+    public const int SESSION_TIMEOUT_MINUTES = 5;
 
     ///<summary>
     ///Description:Delete the user's temporary files.

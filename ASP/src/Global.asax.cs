@@ -14,18 +14,16 @@ namespace ASP
     {
         void Application_Start(object sender, EventArgs e)
         {
-            {
-                // The folder \"tmpplay\" stores processed edl files.
-                // This folder is emptied every time 'Application_Start' is called,
-                // including when first accessing the website, or IIS restarted, or website recompiles when updated.
-                string playDirectory = MyServer.GetPath("~/") + "tmpplay";
-                // Runs once per application domain start, before any request is served.
-                MyFileAccess.MyDeleteDirectoryFiles(playDirectory);
+            // The folder "tmpplay" stores processed edl files.
+            // This folder is emptied every time 'Application_Start' is called,
+            // including when first accessing the website, or IIS restarted, or website recompiles when updated.
+            string playDirectory = MyServer.GetPath("~/") + "tmpplay";
+            // Runs once per application domain start, before any request is served.
+            MyFileAccess.MyDeleteDirectoryFiles(playDirectory);
 
-                // Also, the 'tmpdownload' folder is emptied from here.
-                string downloadDirectory = MyServer.GetPath("~/") + "tmpdownload";
-                MyFileAccess.MyDeleteDirectoryFiles(downloadDirectory);
-            }
+            // Also, the 'tmpdownload' folder is emptied from here.
+            string downloadDirectory = MyServer.GetPath("~/") + "tmpdownload";
+            MyFileAccess.MyDeleteDirectoryFiles(downloadDirectory);
         }
 
         void Application_End(object sender, EventArgs e)
@@ -43,7 +41,7 @@ namespace ASP
         void Session_Start(object sender, EventArgs e)
         {
             // 在新会话启动时运行的代码
-            Session.Timeout = 5;
+            Session.Timeout = UserUtil.SESSION_TIMEOUT_MINUTES;
         }
 
         void Session_End(object sender, EventArgs e)
@@ -52,11 +50,9 @@ namespace ASP
             // 注意: 只有在 Web.config 文件中的 sessionstate 模式设置为
             // InProc 时，才会引发 Session_End 事件。如果会话模式设置为 StateServer
             // 或 SQLServer，则不会引发该事件。
-            {
-                // This method is called when the session is terminated,
-                // and clears the user's temporary files.
-                UserUtil.ClearUserTmpFile();
-            }
+            // This method is called when the session is terminated,
+            // and clears the user's temporary files.
+            UserUtil.ClearUserTmpFile();
         }
     }
 }
